@@ -3,6 +3,8 @@
 //   mono KgnmonedServer.exe net.tcp://127.0.0.1:8731/Kgnmoned
 // Its answers are built from each call's inputs and the session (user, company, last exit).
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -22,8 +24,29 @@ namespace KgnmonedServer
             foreach (OperationDescription operation in endpoint.Contract.Operations)
                 operation.Behaviors.Add(new ObjectArrayFormatter());
             host.Open();
+            KeepNoChannels(host);
             Console.WriteLine("listening at " + args[0]);
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// Mono's TcpChannelListener compares each new client with the channels it accepted before;
+        /// one that is closing right then makes that comparison throw, and the new client is left
+        /// unanswered. With an accepted-channel list that keeps nothing there is nothing to compare.
+        /// </summary>
+        static void KeepNoChannels(ServiceHost host)
+        {
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            object listener = host.ChannelDispatchers[0].Listener;
+            listener = listener.GetType().GetField("inner_listener", flags).GetValue(listener);
+            listener.GetType().GetField("accepted_channels", flags).SetValue(listener, new NoChannels());
+        }
+    }
+
+    class NoChannels : SynchronizedCollection<IDuplexSessionChannel>
+    {
+        protected override void InsertItem(int index, IDuplexSessionChannel item)
+        {
         }
     }
 
