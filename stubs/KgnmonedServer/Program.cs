@@ -24,6 +24,7 @@ namespace KgnmonedServer
             foreach (OperationDescription operation in endpoint.Contract.Operations)
                 operation.Behaviors.Add(new ObjectArrayFormatter());
             host.Open();
+            ((ChannelDispatcher)host.ChannelDispatchers[0]).ErrorHandlers.Add(new FaultReply());
             KeepNoChannels(host);
             Console.WriteLine("listening at " + args[0]);
             Thread.Sleep(Timeout.Infinite);
@@ -80,8 +81,6 @@ namespace KgnmonedServer
         public void ApplyDispatchBehavior(OperationDescription operationDescription, DispatchOperation dispatchOperation)
         {
             dispatchOperation.Formatter = new ObjectArrayFormatter { operation = operationDescription };
-            if (dispatchOperation.Parent.ChannelDispatcher.ErrorHandlers.Count == 0)
-                dispatchOperation.Parent.ChannelDispatcher.ErrorHandlers.Add(new FaultReply());
         }
 
         public void AddBindingParameters(OperationDescription operationDescription, BindingParameterCollection bindingParameters) { }
