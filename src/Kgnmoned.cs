@@ -49,20 +49,22 @@ namespace KgnmonedBD
             Set_Appserver(g_valueA, g_valueB);
 
             // A login result of 1 is treated as failure. If this login hits a communication or
-            // timeout error, ProgramLogin returns 0 instead, so that case does not throw here.
+            // timeout error, ProgramLogin returns 1 too, so that case throws here as well.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
         /// Stores both values so a later reconnect can rebuild the channel, then replaces the
-        /// current channel without closing the old one.
+        /// current channel, aborting the old one so that it and its session are released.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
             KactusDiscovery.ServiceWrapper<ServiceReference.IKgnmonedWCF> discovery = new KactusDiscovery.ServiceWrapper<ServiceReference.IKgnmonedWCF>(valueA, valueB);
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = discovery.Channel;
         }
 
@@ -107,18 +109,11 @@ namespace KgnmonedBD
                 else
                     return data;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                // A timeout does not prove the first update failed on the server, so this retry
-                // can apply the same delta twice.
-                InicializaServer();
-
-                object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (data == null)
-                    return DBNull.Value;
-                else
-                    return data;
+                // A timeout does not prove the first update failed on the server, so it is reported
+                // with the inactivity message and not retried, lest the same delta apply twice.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -358,17 +353,17 @@ namespace KgnmonedBD
             }
             catch (CommunicationException ex)
             {
-                // Communication and timeout errors do not throw. They return 0 with the error
-                // text, and 0 is the value InicializaServer does not treat as failure.
+                // Communication and timeout errors do not throw. They return 1 with the error
+                // text, the value InicializaServer treats as failure.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -562,9 +557,8 @@ namespace KgnmonedBD
             }
             catch (CommunicationException)
             {
-                // SQL execution reconnects and retries once on a communication error or timeout.
-                // After a timeout the statement may already have run on the server, so it can run
-                // twice.
+                // SQL execution reconnects and retries once on a communication error. After a
+                // timeout the statement may already have run on the server, so it is not retried.
                 InicializaServer();
 
                 object[] loInData = (object[])pDataIN;
@@ -573,15 +567,9 @@ namespace KgnmonedBD
                 pDataOUT = loOutData;
                 return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-
-                object[] loInData = (object[])pDataIN;
-                object[] loOutData;
-                int retorno = com.EjecutarSQL(loInData, out loOutData, out pStError);
-                pDataOUT = loOutData;
-                return retorno;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

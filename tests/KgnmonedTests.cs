@@ -100,6 +100,8 @@ namespace KgnmonedBD.Tests
             using Kgnmoned kgnmoned = standIn.LoggedIn("ana");
             Assert.Equal(0, kgnmoned.EjecutarSQL(new object[] { "SELECT 1" }, out object dataOut, out string error));
             Assert.Equal(new object[] { "SELECT 1 by ana in " }, (object[])dataOut);
+            // A statement that outlasts the client's timeout may have run: it is reported, not run again.
+            Assert.Equal("System.TimeoutException  " + Inactivity, Assert.Throws<COMException>(() => kgnmoned.EjecutarSQL(new object[] { "WAITFOR DELAY 00:01:10" }, out dataOut, out error)).Message);
         }
 
         [Fact]
@@ -133,6 +135,8 @@ namespace KgnmonedBD.Tests
             Assert.Equal(1, errorCount);
             Assert.Equal("p ana", ownerData);
             Assert.Same(DBNull.Value, kgnmoned.AS_ApplyUpdates("p", null, 5, out errorCount, ref ownerData));
+            // A delta that outlasts the client's timeout may have been applied: it is reported, not applied again.
+            Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => kgnmoned.AS_ApplyUpdates("p", "WAITFOR DELAY 00:01:10", 5, out errorCount, ref ownerData)).Message);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.ServiceModel;
+using System.Threading;
 using KgnmonedBD.ServiceReference;
 
 namespace KgnmonedServer
@@ -20,6 +21,16 @@ namespace KgnmonedServer
             Console.WriteLine(operation + " " + user);
             if (user == null)
                 throw new FaultException(operation + ": no login in this session");
+        }
+
+        /// <summary>
+        /// An input "WAITFOR DELAY hh:mm:ss" takes that long on the server, as such a statement does.
+        /// </summary>
+        static void Run(object input)
+        {
+            string text = Convert.ToString(input);
+            if (text.StartsWith("WAITFOR DELAY "))
+                Thread.Sleep(TimeSpan.Parse(text.Substring(14)));
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
@@ -78,6 +89,7 @@ namespace KgnmonedServer
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Enter("EjecutarSQL");
+            Run(pDataIN[0]);
             pDataOUT = new object[] { pDataIN[0] + " by " + user + " in " + company };
             pStError = "";
             return 0;
@@ -86,6 +98,7 @@ namespace KgnmonedServer
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             Enter("AS_ApplyUpdates");
+            Run(Delta);
             ErrorCount = Delta is object[] rows ? Math.Min(rows.Length, MaxErrors) : 0;
             OwnerData = ProviderName + " " + user;
             return Delta;
