@@ -495,8 +495,7 @@ namespace KgnmonedBD
             try
             {
                 object[] args = (object[])pDataIN;
-                int pIntReturn = com.GenerarRMT(args);                
-                return pIntReturn;
+                return com.GenerarRMT(args);
             }
             catch (FaultException ex)
             {
