@@ -128,13 +128,13 @@ namespace KgnmonedBD
                 CommandText = "";
             
             // DBNull is turned into "" here, so the array test below only ever sees an array or a
-            // single value. The extra DBNull check there can never be true.
+            // single value.
             if (Params is DBNull)
                 Params = "";
 
             object[] args;
 
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 args = (object[])Params;
             else
             {
