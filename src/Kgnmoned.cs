@@ -27,8 +27,8 @@ namespace KgnmonedBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_address;
+        private string g_fallbackAddress;
         /// <summary>
         /// Text sent to the client on timeout or communication errors where no retry is made; it is
         /// appended directly after the exception type name.
@@ -46,7 +46,7 @@ namespace KgnmonedBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_fallbackAddress);
 
             // A login result of 1 is treated as failure. If this login hits a communication or
             // timeout error, ProgramLogin returns 1 too, so that case throws here as well.
@@ -60,8 +60,8 @@ namespace KgnmonedBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = valueA;
+            g_fallbackAddress = valueB;
             KactusDiscovery.ServiceWrapper<ServiceReference.IKgnmonedWCF> discovery = new KactusDiscovery.ServiceWrapper<ServiceReference.IKgnmonedWCF>(valueA, valueB);
             if (com != null)
                 ((IClientChannel)com).Abort();

@@ -3,23 +3,23 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel of contract T to the application server over net.tcp: at valueA, or
-    /// at valueB where nothing listens at valueA.
+    /// Opens a session channel of contract T to the application server over net.tcp: at address, or
+    /// at fallbackAddress where nothing listens at address.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string address, string fallbackAddress)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None));
             try
             {
-                Channel = Open(factory, valueA);
+                Channel = Open(factory, address);
             }
             catch (EndpointNotFoundException)
             {
-                Channel = Open(factory, valueB);
+                Channel = Open(factory, fallbackAddress);
             }
         }
 
